@@ -36,9 +36,9 @@ abstract class TestSuiteBase : IInputTestSuite
     public static TestSuiteBase FromPath(string pathOrDatabaseName)
     {
         if (IsFile(pathOrDatabaseName))
-            return DirectoryTestSource.FromDirectory(pathOrDatabaseName);
-        else
             return FileTestSource.FromFile(pathOrDatabaseName);
+        else
+            return DirectoryTestSource.FromDirectory(pathOrDatabaseName);
     }
     public static bool IsFile(string path)
     {

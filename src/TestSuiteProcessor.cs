@@ -182,13 +182,11 @@ class TestSuiteProcessor : BaseProcessor {
     }
     protected override void OnTestingStarted() {
         base.OnTestingStarted();
-        // The cast expects Suite to be a TestSuiteBase; any other type throws
-        // InvalidCastException.
-        Context.SuiteStarted((TestSuiteBase)Suite);
+        Context.SuiteStarted(Suite);
     }
     protected override void OnTestingCompleted(ExecutionStatus status) {
         base.OnTestingCompleted(status);
-        Context.SuiteCompleted((TestSuiteBase)Suite, TestRunResult.Create(status, StartTime, EndTime));
+        Context.SuiteCompleted(Suite, TestRunResult.Create(status, StartTime, EndTime));
     }
 }
 class CodeKeyword : KeywordDefinition {

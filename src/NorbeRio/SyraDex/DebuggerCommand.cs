@@ -8,6 +8,10 @@ namespace NorbeRio.SyraDex
 {
     public class DebuggerCommand
     {
+        public const string CommandContinue = "CONTINUE";
+        public const string CommandPause = "PAUSE";
+        public const string CommandAllTestsCompleted = "STOP";
+
         public string Command { get; private set; }
 
         public List<string> Args { get; private set; }

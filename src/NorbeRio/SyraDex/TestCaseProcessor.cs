@@ -298,6 +298,10 @@ namespace NorbeRio.SyraDex
             : base(msg, innerException)
         {
         }
+        public TestException(string msg, string detail)
+            : base(string.IsNullOrEmpty(msg) ? detail : msg)
+        {
+        }
         public TestException(string msg, string msg2, Exception innerException)
             : base(msg, innerException)
         {

@@ -109,7 +109,7 @@ namespace NorbeRio.SyraDex
       this.writer.Flush();
     }
 
-    public void WriteException(TestSuiteBase testSuite)
+    public void SuiteStarted(IInputTestSuite testSuite)
     {
       this.writer.WriteStartElement(XorCipher.XorTransform("", 62162));
       this.writer.WriteAttributeString(XorCipher.XorTransform("", 57370), testSuite.Name);
@@ -117,7 +117,7 @@ namespace NorbeRio.SyraDex
       this.writer.Flush();
     }
 
-    public void WriteSuiteEnd(IInputTestSuite testSuite, TestRunResult status)
+    public void SuiteCompleted(IInputTestSuite testSuite, TestRunResult status)
     {
       this.WriteStatus(status);
       this.writer.WriteEndElement();
@@ -199,7 +199,7 @@ namespace NorbeRio.SyraDex
       string cleanupName = XorCipher.XorTransform("", 61881);
       this.ev(outputLogFilePath, cleanupName);
       Hierarchy repository = (Hierarchy) LogManager.GetRepository();
-      XmlLayoutSchemaLog4j layout = new XmlLayoutSchemaLog4j();
+      XmlLayoutSchemaLog4J layout = new XmlLayoutSchemaLog4J();
       RollingFileAppender rollingFileAppender = new RollingFileAppender();
       string extension = XorCipher.XorTransform("", 57381);
       rollingFileAppender.File = Path.Combine(outputLogFilePath, XorCipher.XorTransform("", 57522) + DateTime.Now.ToString(XorCipher.XorTransform("", 62312)) + extension);
