@@ -21,11 +21,11 @@ internal class FileOperationTests : KeywordLibraryBase
 		this.AddKeyword("CopyFile", "FileName, DestPath", new Func<ActionCall, TestFunctionReturnValues>(CopyFile));
 		this.AddKeyword("CheckIfFileDirExists", "FilePath, ErrorMessage", new Func<ActionCall, TestFunctionReturnValues>(CheckIfFileDirExists));
 		this.AddKeyword("CheckIfFileDirNotExists", "FilePath, ErrorMessage", new Func<ActionCall, TestFunctionReturnValues>(CheckIfFileDirNotExists));
-		this.AddKeyword("GetFilesList", "FileDir, FilesListVariable", new Func<ActionCall, TestFunctionReturnValues>(GetFilesList));
+		this.AddKeyword("GetFilesList", "FileDir, *FilesListVariable", new Func<ActionCall, TestFunctionReturnValues>(GetFilesList));
 		this.AddKeyword(XorCipher.XorTransform("", 60920), "FileName, DestPath", new Func<ActionCall, TestFunctionReturnValues>(CopyFolder));
 		this.AddKeyword("MoveFile", "FileName, DestPath", new Func<ActionCall, TestFunctionReturnValues>(MoveFile));
 		this.AddKeyword("DeleteFile", "FilePath", new Func<ActionCall, TestFunctionReturnValues>(DeleteFile));
-		this.AddKeyword("DeleteFolder", "FilePath", new Func<ActionCall, TestFunctionReturnValues>(DeleteFolder));
+		this.AddKeyword("DeleteFolder", "FilePath, " + XorCipher.XorTransform("", 58677) + "=false", new Func<ActionCall, TestFunctionReturnValues>(DeleteFolder));
 		this.AddKeyword(XorCipher.XorTransform("", 60102), "FilePath, ErrorMessage", new Func<ActionCall, TestFunctionReturnValues>(CheckIfPathExists));
 		this.AddKeyword(XorCipher.XorTransform("", 57634), "FilePath, ErrorMessage", new Func<ActionCall, TestFunctionReturnValues>(CheckIfPathExists));
 	}

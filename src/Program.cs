@@ -25,7 +25,7 @@ public class Program
             : TextFileInputParser.Create(Path.GetFileNameWithoutExtension(paths[0]), suites);
 
         ExecutionStatus status;
-        using (KdTestProcessor processor = KdTestProcessor.Create(parser, paths[0], Path.GetFullPath(paths[1]), debug))
+        using (KdTestProcessor processor = KdTestProcessor.Create(parser, Path.GetFullPath(paths[0]), Path.GetFullPath(paths[1]), debug))
         {
             while ((status = processor.Process()) != ExecutionStatus.Passed && status != ExecutionStatus.Failed)
             {

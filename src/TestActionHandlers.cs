@@ -335,8 +335,23 @@ class TestActionHandlers : KeywordLibraryBase {
         string actionName = i[XorCipher.XorTransform("", 57370)];
         List<string> varArgs = i.VariableArgs;
 
+        if (firstTime <= TimeSpan.Zero)
+        {
+            return null;
+        }
+        TimeSpan timeLeft = firstTime - secondTime;
+
         TestAction repeatAction = TestAction.Create(XorCipher.XorTransform("", 58240), TestAction.ActionTypes.Keyword);
-        repeatAction.Arguments = TestActionArgs.Create(new string[] { firstTime.ToString(), secondTime.ToString(), actionName }.Concat(varArgs).ToArray());
+        repeatAction.Arguments = TestActionArgs.Create(new string[] { timeLeft.TotalSeconds.ToString(), secondTime.TotalSeconds.ToString(), actionName }.Concat(varArgs).ToArray());
+        i.TestCaseProcessor.ExecuteActionNext(repeatAction);
+
+        TestAction pauseAction = TestAction.Create(XorCipher.XorTransform("", 58756), TestAction.ActionTypes.Keyword);
+        pauseAction.Arguments = TestActionArgs.Create(new string[] { secondTime.TotalSeconds.ToString() });
+        i.TestCaseProcessor.ExecuteActionNext(pauseAction);
+
+        TestAction action = TestAction.Create(actionName, TestAction.ActionTypes.Keyword);
+        action.Arguments = TestActionArgs.Create(varArgs.ToArray());
+        i.TestCaseProcessor.ExecuteActionNext(action);
         return null;
     }
 

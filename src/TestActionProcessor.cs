@@ -151,7 +151,7 @@ internal class TestActionProcessor : BaseProcessor
         }
         else
         {
-            Context.LogMessage(String.Format("- {1} {2}: Running Keyword...", m_KeywordAction.Name, m_KeywordAction.Arguments, m_ProcessedArgs));
+            Context.LogMessage(String.Format("- {0} {1}: Running Keyword...", m_KeywordAction.Name, m_KeywordAction.Arguments, m_ProcessedArgs));
         }
 
         TestFunctionReturnValues scriptReturn = null;

@@ -93,7 +93,7 @@ namespace NorbeRio.SyraDex
                 return Parent.TryGetVariable(name, out value);
             }
             if (string.Compare(name, "TestCaseFolder", true) == 0) {
-                string path = Path.GetDirectoryName(Context.filePath) + "\\";
+                string path = Path.GetDirectoryName(Context.filePath) + Path.DirectorySeparatorChar;
                 value = path;
                 return true;
             }

@@ -170,6 +170,10 @@ namespace NorbeRio.SyraDex
             }
             if (string.Compare(value, "yes", true) == 0)
             {
+                return true;
+            }
+            if (string.Compare(value, "false", true) == 0 || string.Compare(value, "no", true) == 0)
+            {
                 return false;
             }
             if (string.Compare(value, "off", true) == 0)

@@ -132,7 +132,7 @@ namespace NorbeRio.SyraDex
             {
                 ThrowErrorWithLineNumber("Piped row must start with |");
             }
-            line = line.Replace("\\|", "\\ ");
+            line = line.Replace("\\|", "\uFFFF");
             cells = line.Split('|');
             // Skip the part in front of the first cell separator
             for (cell = 1; cell < cells.Length; cell++)
@@ -293,7 +293,7 @@ namespace NorbeRio.SyraDex
             }
             if (string.Compare(type, "Test Teardown", true) == 0)
             {
-                DefaultTestTeardown = CreateTestAction(TestAction.ActionTypes.Setup, row[1], null, cleanTrailingWhiteSpaceCellsFromArray(row, 2));
+                DefaultTestTeardown = CreateTestAction(TestAction.ActionTypes.Teardown, row[1], null, cleanTrailingWhiteSpaceCellsFromArray(row, 2));
             }
         }
         void processActionItem(string[] row)
