@@ -9,11 +9,18 @@ public class Program
 {
     public static int Main(string[] args)
     {
+        if (args.Contains("--client"))
+        {
+            new ConsoleDebuggerClient(Console.Out).Run(Console.In);
+            return 0;
+        }
+
         bool debug = args.Contains("--debug");
         string[] paths = args.Where(a => a != "--debug").ToArray();
         if (paths.Length < 3)
         {
             Console.WriteLine("Usage: SyraDex OUTPUT.xml LOGFOLDER SUITE [SUITE ...] [--debug]");
+            Console.WriteLine("       SyraDex --client");
             return 2;
         }
 
@@ -36,5 +43,50 @@ public class Program
 
         Console.WriteLine(status);
         return status == ExecutionStatus.Passed ? 0 : 1;
+    }
+}
+
+/// <summary>
+/// The debugger's client: typed commands from a reader, the run's log lines and errors to a writer.
+/// </summary>
+public class ConsoleDebuggerClient : DebuggerClient
+{
+    private readonly TextWriter output;
+
+    public ConsoleDebuggerClient(TextWriter output)
+    {
+        this.output = output;
+        NewErrorMessage += output.WriteLine;
+        Communicator.ReceivedCommand += command =>
+        {
+            if (command.Command == "LOG")
+                output.WriteLine(string.Join(" ", command.Args));
+        };
+    }
+
+    protected override void ProcessAboutCommand()
+    {
+        var name = typeof(Program).Assembly.GetName();
+        output.WriteLine(name.Name + " " + name.Version);
+    }
+
+    public void Run(TextReader input)
+    {
+        string line;
+        while ((line = input.ReadLine()) != null)
+        {
+            DebuggerCommand command = DebuggerCommand.CreateFromEscapedData(line);
+            if (command == null)
+                continue;
+            try
+            {
+                ProcessUserCommand(command);
+            }
+            catch (ArgumentOutOfRangeException ex)
+            {
+                output.WriteLine(ex.Message);
+            }
+        }
+        Disconnect();
     }
 }

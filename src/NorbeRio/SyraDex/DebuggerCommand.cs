@@ -65,7 +65,7 @@ namespace NorbeRio.SyraDex
 
         public static DebuggerCommand CreateFromEscapedData(string input)
         {
-            String[] words = input.Split(' ');
+            String[] words = input?.Split(' ');
             string[ ] parts;
             parts = words;
             if ( parts == null ) return null ;  if ( parts.Length == 0 ) return null ;  if ( parts[0].Trim().Length == 0 ) return null ;  string[ ] argvals = TestHelpers.RangeSubset(parts, 1);

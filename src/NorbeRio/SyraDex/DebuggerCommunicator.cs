@@ -130,8 +130,11 @@ namespace NorbeRio.SyraDex
             StreamWriter sw = new StreamWriter(stream, Encoding.UTF8);
             sw.AutoFlush = true;
 
-            while (!CancelEvent.WaitOne(10, false))
+            // One last pass after the cancel, so that everything queued is written
+            bool cancelled = false;
+            while (!cancelled)
             {
+                cancelled = CancelEvent.WaitOne(10, false);
                 string[] dataToSendCopy = null;
 
                 lock (dataToSend)

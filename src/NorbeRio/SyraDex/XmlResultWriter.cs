@@ -38,7 +38,7 @@ namespace NorbeRio.SyraDex
     {
       if (this.writer == null)
         return;
-      if (this.actionStack.Count == 1 || this.testCaseStack.Count == 1)
+      if (this.actionStack.Count == 1 && this.testCaseStack.Count == 1)
       {
         TestActionArgs testActionArgs = this.actionStack.First<TestAction>().Arguments;
         if (testActionArgs != null && testActionArgs.Count > 0 && testActionArgs[0].Equals(XorCipher.XorTransform("", 60671)))
