@@ -10,6 +10,27 @@ namespace SyraDex.Tests
     public class KeywordTests
     {
         [Fact]
+        public void CopyFolderMoveFileAndDeleteFile()
+        {
+            var run = new SuiteRun();
+            run.Write("tree/sub/file.txt", "x");
+            string f = run.Folder;
+            string suite = run.Write("suite.txt",
+                "| *** Test Cases *** |\n" +
+                $"| Files | CopyFolder | {f}/tree | {f}/copy |\n" +
+                $"|  | MoveFile | {f}/copy/sub/file.txt | {f}/moved.txt |\n" +
+                $"|  | CheckIfFileDirNotExists | {f}/copy/sub/file.txt | not moved |\n" +
+                $"|  | DeleteFile | {f}/moved.txt |\n");
+
+            run.Run(suite);
+
+            Assert.Equal(0, run.ExitCode);
+            Assert.True(Directory.Exists(Path.Combine(f, "copy", "sub")));
+            Assert.False(File.Exists(Path.Combine(f, "moved.txt")));
+            Assert.True(File.Exists(Path.Combine(f, "tree", "sub", "file.txt")));
+        }
+
+        [Fact]
         public void DeleteFolderRemovesTheFolder()
         {
             var run = new SuiteRun();

@@ -20,6 +20,21 @@ namespace SyraDex.Tests
             Assert.Contains("<log4j:message>- CheckIfFileDirNotExists ", run.Log);
         }
 
+        [Theory]
+        [InlineData("| Check | CheckIfFileDirExists |none | x |", "Line 2 Error: Piped cell does not use &lt;&gt; tags and is empty")]
+        [InlineData("| Check | No Such Keyword |", "Keyword 'No Such Keyword' not found in active libraries")]
+        [InlineData("| Check | CopyFile | input.txt |", "The given key 'destpath' was not present in the dictionary.")]
+        public void ErrorsFailTheRunWithTheirMessage(string row, string message)
+        {
+            var run = new SuiteRun();
+            string suite = run.Write("suite.txt", "| *** Test Cases *** |\n" + row + "\n");
+
+            run.Run(suite);
+
+            Assert.Equal(1, run.ExitCode);
+            Assert.Contains(">" + message + "<", run.Xml);
+        }
+
         [Fact]
         public void TestCaseFolderIsTheOutputFilesFolder()
         {
