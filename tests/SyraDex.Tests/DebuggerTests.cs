@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using NorbeRio.SyraDex;
@@ -64,6 +66,45 @@ namespace SyraDex.Tests
             }
             WaitFor(() => output.ToString().Contains("- CheckIfFileDirNotExists"));
             client.Disconnect();
+        }
+
+        [Fact]
+        public void AnotherClientTakesOverWhenTheFirstLeaves()
+        {
+            using (KdTestProcessor processor = StartPaused())
+            {
+                client.Disconnect();
+                var second = new ConsoleDebuggerClient(TextWriter.Synchronized(output));
+                second.ProcessUserCommand(DebuggerCommand.CreateFromEscapedData("CONNECT"));
+                WaitFor(() => second.Communicator.ConnectionState == DebuggerCommunicator.ConnectionStates.Connected);
+                second.ProcessUserCommand(DebuggerCommand.CreateFromEscapedData("CONTINUE"));
+                WaitFor(() => !processor.PauseProcessing);
+
+                ExecutionStatus status;
+                while ((status = processor.Process()) == ExecutionStatus.InProcess) { }
+                Assert.Equal(ExecutionStatus.Passed, status);
+                second.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void ClientReadsEveryLineOfAPacketSeesTheCloseAndReportsARefusal()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Type($"CONNECT 127.0.0.1:{port}");
+            using (TcpClient server = listener.AcceptTcpClient())
+            {
+                server.GetStream().Write(Encoding.UTF8.GetBytes("LOG first\nLOG second\n"));
+                WaitFor(() => output.ToString().Contains("second"));
+            }
+            WaitFor(() => client.Communicator.ConnectionState == DebuggerCommunicator.ConnectionStates.NotConnected);
+            listener.Stop();
+
+            Type($"CONNECT 127.0.0.1:{port}");
+            WaitFor(() => output.ToString().Contains("refused"));
+            Assert.Equal(DebuggerCommunicator.ConnectionStates.NotConnected, client.Communicator.ConnectionState);
         }
 
         [Fact]

@@ -64,11 +64,17 @@ namespace NorbeRio.SyraDex
         public void Connect(string serverAddress, int port)
         {
             ChangeConnectionState(ConnectionStates.Connecting);
-            System.Threading.Thread.Sleep(1000);
-            using (TcpClient client = new TcpClient(serverAddress, port))
+            try
             {
-                ChangeConnectionState(ConnectionStates.Connected);
-                ProcessClient(client);
+                System.Threading.Thread.Sleep(1000);
+                using (TcpClient client = new TcpClient(serverAddress, port))
+                {
+                    ChangeConnectionState(ConnectionStates.Connected);
+                    ProcessClient(client);
+                }
+            }
+            finally
+            {
                 ChangeConnectionState(ConnectionStates.NotConnected);
             }
         }
@@ -98,7 +104,7 @@ namespace NorbeRio.SyraDex
             WriteEvent.WaitOne();
 
             //On ferme proprement le stream
-            client.GetStream().Close();
+            stream.Close();
             IsConnectedToClient = false;
         }
 
@@ -106,16 +112,39 @@ namespace NorbeRio.SyraDex
         {
             NetworkStream stream = (NetworkStream)obj;
             StreamReader sr = new StreamReader(stream, Encoding.UTF8);
+            //Une lecture peut amener plusieurs lignes, ou le debut d'une ligne : la suite attend ici
+            string received = "";
+            char[] buffer = new char[4096];
 
             //Attend les donnees
-            while (!CancelEvent.WaitOne(10, false))
+            while (!CancelEvent.WaitOne(10, false) && IsConnectedToClient)
             {
-                while (stream.DataAvailable)
+                //Poll repond aussi quand l'autre cote a ferme la connexion : Read rend alors 0, ou echoue
+                while (stream.Socket.Poll(0, SelectMode.SelectRead))
                 {
-                    string data = sr.ReadLine();
-                    DebuggerCommand cmd = DebuggerCommand.CreateFromEscapedData(data);
-                    if (cmd != null)
-                        OnReceivedCommand(cmd);
+                    int count = 0;
+                    try
+                    {
+                        count = sr.Read(buffer, 0, buffer.Length);
+                    }
+                    catch (IOException)
+                    {
+                    }
+                    if (count == 0)
+                    {
+                        IsConnectedToClient = false;
+                        break;
+                    }
+                    received += new string(buffer, 0, count);
+                    int end;
+                    while ((end = received.IndexOf('\n')) >= 0)
+                    {
+                        string data = received.Substring(0, end).TrimEnd('\r');
+                        received = received.Substring(end + 1);
+                        DebuggerCommand cmd = DebuggerCommand.CreateFromEscapedData(data);
+                        if (cmd != null)
+                            OnReceivedCommand(cmd);
+                    }
                 }
             }
 
@@ -134,7 +163,7 @@ namespace NorbeRio.SyraDex
             bool cancelled = false;
             while (!cancelled)
             {
-                cancelled = CancelEvent.WaitOne(10, false);
+                cancelled = CancelEvent.WaitOne(10, false) || !IsConnectedToClient;
                 string[] dataToSendCopy = null;
 
                 lock (dataToSend)
@@ -148,13 +177,21 @@ namespace NorbeRio.SyraDex
 
                 if (dataToSendCopy != null)
                 {
-                    for (int i = 0; i < dataToSendCopy.Length; i++)
+                    try
                     {
-                        sw.WriteLine(dataToSendCopy[i]);
-                        System.Threading.Thread.Sleep(30);
-                    }
+                        for (int i = 0; i < dataToSendCopy.Length; i++)
+                        {
+                            sw.WriteLine(dataToSendCopy[i]);
+                            System.Threading.Thread.Sleep(30);
+                        }
 
-                    sw.Flush();
+                        sw.Flush();
+                    }
+                    catch (IOException)
+                    {
+                        //L'autre cote a ferme la connexion
+                        IsConnectedToClient = false;
+                    }
                 }
             }
 
