@@ -58,7 +58,7 @@ class StringFunctionLibrary : KeywordLibraryBase
         }
         return TestFunctionReturnValues.Create(new string[]
         {
-            text.Substring(valueOf + 1)
+            text.Substring(valueOf + s.Length)
         });
     }
 
@@ -78,7 +78,7 @@ class StringFunctionLibrary : KeywordLibraryBase
         }
         if (num < 0)
         {
-            num = s.Length + num - 1;
+            num = s.Length + num;
         }
         if (num2 < 0)
         {

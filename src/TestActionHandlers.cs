@@ -190,7 +190,7 @@ class TestActionHandlers : KeywordLibraryBase {
         {
             return null;
         }
-        ThrowTestError(String.Format(XorCipher.XorTransform("", 59221), value ? XorCipher.XorTransform("", 61962) : XorCipher.XorTransform("", 63138)), message);
+        ThrowTestError(message, String.Format(XorCipher.XorTransform("", 59221), value ? XorCipher.XorTransform("", 61962) : XorCipher.XorTransform("", 63138)));
         return null;
     }
 
@@ -266,7 +266,7 @@ class TestActionHandlers : KeywordLibraryBase {
         {
             return null;
         }
-        if (message == null)
+        if (String.IsNullOrEmpty(message))
         {
             throw new TestException(String.Format("The first value {0}, was equal to the second value {1}", value1, value2));
         }
@@ -313,7 +313,7 @@ class TestActionHandlers : KeywordLibraryBase {
     private TestFunctionReturnValues __sleep(ActionCall i) {
         var pauseForMilliSeconds = i.ContinuationValue as Int32?;
         if (pauseForMilliSeconds != null) {
-            if (Environment.TickCount >= pauseForMilliSeconds) {
+            if (Environment.TickCount - pauseForMilliSeconds >= 0) {
                 return null;
             }
         }

@@ -24,6 +24,8 @@ namespace SyraDex.Tests
                 "|  | [Teardown] | DeleteFile | <TestCaseFolder>setup.txt |\n" +
                 "| *** Keywords *** |\n" +
                 "| Copy To | [Arguments] | ${folder} | ${name}=copy.txt |\n" +
+                "|  | [Documentation] |\n" +
+                "|  | [Teardown] | DeleteFile | <input> |\n" +
                 "|  | ${copy} = | GetFilesList | <folder> | <name> |\n" +
                 "|  | CopyFile | <input> | <copy> |\n");
 

@@ -26,15 +26,8 @@ namespace SyraDex.Tests
             string logs = Path.Combine(Folder, "logs");
             ExitCode = Program.Main(new[] { Path.Combine(Folder, "out.xml"), logs }.Concat(suites).ToArray());
             Xml = File.ReadAllText(Path.Combine(Folder, "out.xml"));
-            Log = string.Concat(Directory.GetFiles(logs, "*", SearchOption.AllDirectories).Select(ReadShared));
+            Log = string.Concat(Directory.GetFiles(logs, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
             return this;
-        }
-
-        // The log's appender keeps its file open after the run.
-        static string ReadShared(string path)
-        {
-            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                return reader.ReadToEnd();
         }
     }
 }

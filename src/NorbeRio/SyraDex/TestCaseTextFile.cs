@@ -48,9 +48,15 @@ namespace NorbeRio.SyraDex
             FileStream fileStream = new FileStream(FileName, FileMode.Open,
             FileAccess.Read, FileShare.ReadWrite);
             CurrentFile = new StreamReader(fileStream, Encoding.GetEncoding(1252), true);
-            while (ReadAndProcessRow())
-            { }
-            CurrentFile.Close();
+            try
+            {
+                while (ReadAndProcessRow())
+                { }
+            }
+            finally
+            {
+                CurrentFile.Close();
+            }
         }
         public string[] ReadNextRow()
         {
@@ -288,11 +294,15 @@ namespace NorbeRio.SyraDex
             string type = m.Groups["name"].Value;
             if (string.Compare(type, "Test Setup", true) == 0)
             {
+                if (row.Length < 2 || string.IsNullOrEmpty(row[1]))
+                    ThrowErrorWithLineNumber("Setup and Teardown need the name of an action");
                 DefaultTestSetup = CreateTestAction(TestAction.ActionTypes.Setup, row[1], null, cleanTrailingWhiteSpaceCellsFromArray(row, 2));
                 return;
             }
             if (string.Compare(type, "Test Teardown", true) == 0)
             {
+                if (row.Length < 2 || string.IsNullOrEmpty(row[1]))
+                    ThrowErrorWithLineNumber("Setup and Teardown need the name of an action");
                 DefaultTestTeardown = CreateTestAction(TestAction.ActionTypes.Teardown, row[1], null, cleanTrailingWhiteSpaceCellsFromArray(row, 2));
             }
         }
@@ -310,6 +320,7 @@ namespace NorbeRio.SyraDex
                 currentSettingsList = new SettingsTable();
                 if (CurrentItemType == RowKind.TestCase)
                 {
+                    currentKeyword = null;
                     currentTestCase = new TestCase();
                     currentTestCase.Name = name;
                     currentTestCase.Actions = currentCommandList;
@@ -321,6 +332,7 @@ namespace NorbeRio.SyraDex
                 }
                 else
                 {
+                    currentTestCase = null;
                     currentKeyword = CodeKeyword.Create(name);
                     currentKeyword.actions = currentCommandList;
                     Database.Keywords.Add(currentKeyword);
@@ -367,7 +379,7 @@ namespace NorbeRio.SyraDex
                 }
                 else
                 {
-                    value = new TestCaseStringValue(row[2]);
+                    value = new TestCaseStringValue(row.Length > 2 ? row[2] : "");
                 }
                 setting.Value = value;
                 currentSettingsList.Add(setting);

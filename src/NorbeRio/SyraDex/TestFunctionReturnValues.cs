@@ -99,6 +99,10 @@ namespace NorbeRio.SyraDex
 		/// <remarks>Create a TestFunctionReturnValue instance. "null" and empty strings can be used as values in the "values" argument.</remarks>
 		public static TestFunctionReturnValues Create( params string[] values )
 		{
+			if ( values == null )
+			{
+				values = new string[] { null };
+			}
 			if ( values.Length == 0 )
 			{
 				return CreateEmpty();

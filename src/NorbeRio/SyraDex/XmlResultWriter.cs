@@ -53,6 +53,7 @@ namespace NorbeRio.SyraDex
         this.EndTestCase(this.testCaseStack.Peek(), TestRunResult.Create(ExecutionStatus.Failed, DateTime.Now, DateTime.Now));
       this.writer.Close();
       this.writer = (XmlTextWriter) null;
+      ((Logger) this.log.Logger).RemoveAllAppenders();
     }
 
     private void ValidateOutput()
