@@ -219,7 +219,7 @@ class DebuggerServer {
     }
     public void Listen() {
         stopEvent.Reset();
-        TcpListener listener = new TcpListener(IPAddress.Loopback, 9152);
+        TcpListener listener = new TcpListener(IPAddress.Loopback, DefaultPort);
         listener.Start();
         // Pending is polled every 500 ms so a stop request is seen without blocking in Accept.
         while (stopEvent.WaitOne(500) == false) {

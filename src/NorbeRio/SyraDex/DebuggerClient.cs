@@ -73,7 +73,7 @@ namespace NorbeRio.SyraDex
         void ProcessConnectCommand(DebuggerCommand command)
         {
             // port par defaut
-            int port = 9152;
+            int port = DebuggerServer.DefaultPort;
             // adresse par defaut
             string adresse = "127.0.0.1";
 
