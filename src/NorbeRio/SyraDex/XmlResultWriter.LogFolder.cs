@@ -7,7 +7,7 @@ namespace NorbeRio.SyraDex
     /// <summary>
     /// Makes sure the log folder exists and removes a leftover file named cleanupName from it.
     /// </summary>
-    private void ev(string outputLogFilePath, string cleanupName)
+    private void PrepareLogFolder(string outputLogFilePath, string cleanupName)
     {
       Directory.CreateDirectory(outputLogFilePath);
       string leftover = Path.Combine(outputLogFilePath, cleanupName);

@@ -2,7 +2,6 @@ using log4net;
 using log4net.Appender;
 using log4net.Config;
 using log4net.Layout;
-using log4net.Repository;
 using log4net.Repository.Hierarchy;
 using NorbeRio.SyraDex.Properties;
 using System;
@@ -25,11 +24,11 @@ namespace NorbeRio.SyraDex
     private Stack<TestAction> actionStack = new Stack<TestAction>();
     private Stack<TestCase> testCaseStack = new Stack<TestCase>();
 
-    public XmlResultWriter(string outputFileName, string outputLogFilePath, DebuggerServer logHelper)
+    public XmlResultWriter(string outputFileName, string outputLogFilePath, DebuggerServer debuggerServer)
     {
-      this.debuggerServer = logHelper;
+      this.debuggerServer = debuggerServer;
       this.filePath = outputFileName;
-      this.writer = new XmlTextWriter((Stream) new FileStream(outputFileName, FileMode.Create, FileAccess.Write, FileShare.Read), Encoding.UTF8);
+      this.writer = new XmlTextWriter(new FileStream(outputFileName, FileMode.Create, FileAccess.Write, FileShare.Read), Encoding.UTF8);
       this.writer.Formatting = Formatting.Indented;
       this.InitializeLogger(outputLogFilePath, true);
     }
@@ -40,7 +39,7 @@ namespace NorbeRio.SyraDex
         return;
       if (this.actionStack.Count == 1 && this.testCaseStack.Count == 1)
       {
-        TestActionArgs testActionArgs = this.actionStack.First<TestAction>().Arguments;
+        TestActionArgs testActionArgs = this.actionStack.First().Arguments;
         if (testActionArgs != null && testActionArgs.Count > 0 && testActionArgs[0].Equals(XorCipher.XorTransform("", 60671)))
         {
           this.EndAction(this.actionStack.Peek(), TestRunResult.Create(ExecutionStatus.Passed, DateTime.Now, DateTime.Now));
@@ -52,25 +51,25 @@ namespace NorbeRio.SyraDex
       while (this.testCaseStack.Count > 0)
         this.EndTestCase(this.testCaseStack.Peek(), TestRunResult.Create(ExecutionStatus.Failed, DateTime.Now, DateTime.Now));
       this.writer.Close();
-      this.writer = (XmlTextWriter) null;
+      this.writer = null;
       ((Logger) this.log.Logger).RemoveAllAppenders();
     }
 
     private void ValidateOutput()
     {
       this.validationErrors = new List<string>();
-      XmlSchemaSet p = new XmlSchemaSet();
-      p.ValidationEventHandler += new ValidationEventHandler(this.OnValidationEvent);
-      p.Add((string) null, XmlReader.Create((TextReader) new StringReader(Resources.LocalizedString)));
+      XmlSchemaSet schemas = new XmlSchemaSet();
+      schemas.ValidationEventHandler += new ValidationEventHandler(this.OnValidationEvent);
+      schemas.Add(null, XmlReader.Create(new StringReader(Resources.LocalizedString)));
       XmlReaderSettings settings = new XmlReaderSettings();
       settings.ValidationType = ValidationType.Auto;
       settings.ValidationFlags = XmlSchemaValidationFlags.ProcessInlineSchema | XmlSchemaValidationFlags.ReportValidationWarnings;
       settings.ValidationEventHandler += new ValidationEventHandler(this.OnValidationEvent);
-      settings.Schemas.Add(p);
+      settings.Schemas.Add(schemas);
       settings.Schemas.Compile();
       XmlTextReader textReader = new XmlTextReader(this.filePath);
-      textReader.XmlResolver = (XmlResolver) null;
-      using (XmlReader xmlReader = XmlReader.Create((XmlReader) textReader, settings))
+      textReader.XmlResolver = null;
+      using (XmlReader xmlReader = XmlReader.Create(textReader, settings))
       {
         try
         {
@@ -84,9 +83,9 @@ namespace NorbeRio.SyraDex
       }
       if (this.validationErrors.Count <= 0)
         return;
-      string str = XorCipher.XorTransform("", 63614);
-      foreach (string key in this.validationErrors)
-        str = str + XorCipher.XorTransform("", 59674) + key;
+      string report = XorCipher.XorTransform("", 63614);
+      foreach (string error in this.validationErrors)
+        report = report + XorCipher.XorTransform("", 59674) + error;
     }
 
     private void OnValidationEvent(object sender, ValidationEventArgs e)
@@ -166,7 +165,7 @@ namespace NorbeRio.SyraDex
     {
       if (this.debuggerServer != null)
         this.debuggerServer.SendMessage(logMessage);
-      this.log.Info((object) logMessage);
+      this.log.Info(logMessage);
     }
 
     public void WriteOutput(string logMessage)
@@ -198,7 +197,7 @@ namespace NorbeRio.SyraDex
     private void InitializeLogger(string outputLogFilePath, bool bLogTrace)
     {
       string cleanupName = XorCipher.XorTransform("", 61881);
-      this.ev(outputLogFilePath, cleanupName);
+      this.PrepareLogFolder(outputLogFilePath, cleanupName);
       Hierarchy repository = (Hierarchy) LogManager.GetRepository();
       XmlLayoutSchemaLog4J layout = new XmlLayoutSchemaLog4J();
       RollingFileAppender rollingFileAppender = new RollingFileAppender();
@@ -208,8 +207,8 @@ namespace NorbeRio.SyraDex
       rollingFileAppender.MaxSizeRollBackups = -1;
       rollingFileAppender.ImmediateFlush = true;
       rollingFileAppender.PreserveLogFileNameExtension = true;
-      rollingFileAppender.Layout = (ILayout) layout;
-      rollingFileAppender.LockingModel = (FileAppender.LockingModelBase) new FileAppender.ExclusiveLock();
+      rollingFileAppender.Layout = layout;
+      rollingFileAppender.LockingModel = new FileAppender.ExclusiveLock();
       rollingFileAppender.RollingStyle = RollingFileAppender.RollingMode.Size;
       rollingFileAppender.MaximumFileSize = XorCipher.XorTransform("", 62843);
       rollingFileAppender.Encoding = Encoding.UTF8;
@@ -217,12 +216,12 @@ namespace NorbeRio.SyraDex
       rollingFileAppender.CountDirection = 1;
       rollingFileAppender.ActivateOptions();
       string loggerName = XorCipher.XorTransform("", 59857);
-      Logger logger = repository.LoggerFactory.CreateLogger((ILoggerRepository) repository, loggerName);
+      Logger logger = repository.LoggerFactory.CreateLogger(repository, loggerName);
       logger.Hierarchy = repository;
-      logger.AddAppender((IAppender) rollingFileAppender);
+      logger.AddAppender(rollingFileAppender);
       logger.Repository.Configured = true;
       logger.Level = bLogTrace ? log4net.Core.Level.All : log4net.Core.Level.Info;
-      this.log = (ILog) new log4net.Core.LogImpl((log4net.Core.ILogger) logger);
+      this.log = new log4net.Core.LogImpl(logger);
     }
   }
 }
