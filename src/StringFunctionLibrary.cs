@@ -1,4 +1,3 @@
-using System;
 using NorbeRio.SyraDex;
 
 class StringFunctionLibrary : KeywordLibraryBase
@@ -13,175 +12,143 @@ class StringFunctionLibrary : KeywordLibraryBase
 
     internal override void InitializeKeywords()
     {
-        AddKeyword(XorCipher.XorTransform("", 59240), XorCipher.XorTransform("", 63081), new Func<ActionCall, TestFunctionReturnValues>(SubstringBefore));
-        AddKeyword(XorCipher.XorTransform("", 62498), XorCipher.XorTransform("", 63081), new Func<ActionCall, TestFunctionReturnValues>(SubstringAfterLast));
-        AddKeyword(XorCipher.XorTransform("", 60952), XorCipher.XorTransform("", 62879), new Func<ActionCall, TestFunctionReturnValues>(SubstringRange));
-        AddKeyword(XorCipher.XorTransform("", 58324), XorCipher.XorTransform("", 61310), new Func<ActionCall, TestFunctionReturnValues>(CheckNoUpperCase));
-        AddKeyword(XorCipher.XorTransform("", 60774), XorCipher.XorTransform("", 61310), new Func<ActionCall, TestFunctionReturnValues>(CheckWordsCapitalized));
-        AddKeyword(XorCipher.XorTransform("", 58391), XorCipher.XorTransform("", 61310), new Func<ActionCall, TestFunctionReturnValues>(CheckNoLowerCase));
-        AddKeyword(XorCipher.XorTransform("", 61570), XorCipher.XorTransform("", 63388), new Func<ActionCall, TestFunctionReturnValues>(GetLine));
-        AddKeyword(XorCipher.XorTransform("", 59794), XorCipher.XorTransform("", 63562), new Func<ActionCall, TestFunctionReturnValues>(CountLines));
-        AddKeyword(XorCipher.XorTransform("", 57642), XorCipher.XorTransform("", 63562), new Func<ActionCall, TestFunctionReturnValues>(Trim));
-        AddKeyword(XorCipher.XorTransform("", 62542), XorCipher.XorTransform("", 63562), new Func<ActionCall, TestFunctionReturnValues>(TrimStart));
-        AddKeyword(XorCipher.XorTransform("", 58002), XorCipher.XorTransform("", 63562), new Func<ActionCall, TestFunctionReturnValues>(TrimEnd));
+        AddKeyword(XorCipher.XorTransform("", 59240), XorCipher.XorTransform("", 63081), SubstringBefore);
+        AddKeyword(XorCipher.XorTransform("", 62498), XorCipher.XorTransform("", 63081), SubstringAfterLast);
+        AddKeyword(XorCipher.XorTransform("", 60952), XorCipher.XorTransform("", 62879), SubstringRange);
+        AddKeyword(XorCipher.XorTransform("", 58324), XorCipher.XorTransform("", 61310), CheckNoUpperCase);
+        AddKeyword(XorCipher.XorTransform("", 60774), XorCipher.XorTransform("", 61310), CheckWordsCapitalized);
+        AddKeyword(XorCipher.XorTransform("", 58391), XorCipher.XorTransform("", 61310), CheckNoLowerCase);
+        AddKeyword(XorCipher.XorTransform("", 61570), XorCipher.XorTransform("", 63388), GetLine);
+        AddKeyword(XorCipher.XorTransform("", 59794), XorCipher.XorTransform("", 63562), CountLines);
+        AddKeyword(XorCipher.XorTransform("", 57642), XorCipher.XorTransform("", 63562), Trim);
+        AddKeyword(XorCipher.XorTransform("", 62542), XorCipher.XorTransform("", 63562), TrimStart);
+        AddKeyword(XorCipher.XorTransform("", 58002), XorCipher.XorTransform("", 63562), TrimEnd);
     }
 
     private TestFunctionReturnValues SubstringBefore(ActionCall i)
     {
         string text = i[XorCipher.XorTransform("", 63562)];
-        string s = i[XorCipher.XorTransform("", 59708)];
-        int valueOf = text.IndexOf(s);
-        if (valueOf < 0)
+        string separator = i[XorCipher.XorTransform("", 59708)];
+        int index = text.IndexOf(separator);
+        if (index < 0)
         {
-            return TestFunctionReturnValues.Create(new string[]
-            {
-                text
-            });
+            return TestFunctionReturnValues.Create(text);
         }
-        return TestFunctionReturnValues.Create(new string[]
-        {
-            text.Substring(0, valueOf)
-        });
+        return TestFunctionReturnValues.Create(text.Substring(0, index));
     }
 
     private TestFunctionReturnValues SubstringAfterLast(ActionCall i)
     {
         string text = i[XorCipher.XorTransform("", 63562)];
-        string s = i[XorCipher.XorTransform("", 59708)];
-        int valueOf = text.LastIndexOf(s);
-        if (valueOf < 0)
+        string separator = i[XorCipher.XorTransform("", 59708)];
+        int index = text.LastIndexOf(separator);
+        if (index < 0)
         {
-            return TestFunctionReturnValues.Create(new string[]
-            {
-                text
-            });
+            return TestFunctionReturnValues.Create(text);
         }
-        return TestFunctionReturnValues.Create(new string[]
-        {
-            text.Substring(valueOf + s.Length)
-        });
+        return TestFunctionReturnValues.Create(text.Substring(index + separator.Length));
     }
 
     private TestFunctionReturnValues SubstringRange(ActionCall i)
     {
-        string s = i[XorCipher.XorTransform("", 63562)];
-        int num = i.ArgAsInt(XorCipher.XorTransform("", 62865));
-        string text = i[XorCipher.XorTransform("", 59006)];
-        int num2;
-        if (text != null && !string.IsNullOrEmpty(text.Trim()))
+        string text = i[XorCipher.XorTransform("", 63562)];
+        int start = i.ArgAsInt(XorCipher.XorTransform("", 62865));
+        string endText = i[XorCipher.XorTransform("", 59006)];
+        int end;
+        if (endText != null && !string.IsNullOrEmpty(endText.Trim()))
         {
-            num2 = i.ArgAsInt(XorCipher.XorTransform("", 59006));
+            end = i.ArgAsInt(XorCipher.XorTransform("", 59006));
         }
         else
         {
-            num2 = s.Length;
+            end = text.Length;
         }
-        if (num < 0)
+        if (start < 0)
         {
-            num = s.Length + num;
+            start = text.Length + start;
         }
-        if (num2 < 0)
+        if (end < 0)
         {
-            num2 = s.Length + num2;
+            end = text.Length + end;
         }
-        if (num < 0)
-        {
-            throw new TestException(XorCipher.XorTransform("", 61901));
-        }
-        if (num >= s.Length)
+        if (start < 0)
         {
             throw new TestException(XorCipher.XorTransform("", 61901));
         }
-        if (num >= num2)
+        if (start >= text.Length)
         {
             throw new TestException(XorCipher.XorTransform("", 61901));
         }
-        if (num2 < 0 || num2 > s.Length)
+        if (start >= end)
+        {
+            throw new TestException(XorCipher.XorTransform("", 61901));
+        }
+        if (end < 0 || end > text.Length)
         {
             throw new TestException(XorCipher.XorTransform("", 62856));
         }
-        return TestFunctionReturnValues.Create(new string[]
-        {
-            s.Substring(num, num2 - num)
-        });
+        return TestFunctionReturnValues.Create(text.Substring(start, end - start));
     }
 
     private string[] SplitLines(string text)
     {
         text = text.Replace(XorCipher.XorTransform("", 59674), XorCipher.XorTransform("", 59775));
-        string str = text;
-        char[] separator = new char[]
-        {
-            '\n'
-        };
-        return str.Split(separator);
+        return text.Split('\n');
     }
 
     private TestFunctionReturnValues GetLine(ActionCall i)
     {
-        int num = i.ArgAsInt(XorCipher.XorTransform("", 59555));
+        int lineIndex = i.ArgAsInt(XorCipher.XorTransform("", 59555));
         string text = i[XorCipher.XorTransform("", 63562)];
-        string[] array = this.SplitLines(text);
-        if (array == null)
+        string[] lines = this.SplitLines(text);
+        if (lines == null)
         {
             throw new TestException(XorCipher.XorTransform("", 61319));
         }
-        if (num >= array.Length)
+        if (lineIndex >= lines.Length)
         {
             throw new TestException(XorCipher.XorTransform("", 61319));
         }
-        if (num < 0)
+        if (lineIndex < 0)
         {
             throw new TestException(XorCipher.XorTransform("", 61319));
         }
-        return TestFunctionReturnValues.Create(new string[]
-        {
-            array[num]
-        });
+        return TestFunctionReturnValues.Create(lines[lineIndex]);
     }
 
     private TestFunctionReturnValues CountLines(ActionCall i)
     {
         string input = i[XorCipher.XorTransform("", 63562)];
-        string[] array = this.SplitLines(input);
-        int num = array == null ? 0 : array.Length;
-        return TestFunctionReturnValues.Create(new string[]
-        {
-            num.ToString()
-        });
+        string[] lines = this.SplitLines(input);
+        int count = lines == null ? 0 : lines.Length;
+        return TestFunctionReturnValues.Create(count.ToString());
     }
 
     private TestFunctionReturnValues Trim(ActionCall i)
     {
-        string[] array = new string[1];
         string text = i[XorCipher.XorTransform("", 63562)];
-        array[0] = text.Trim();
-        return TestFunctionReturnValues.Create(array);
+        return TestFunctionReturnValues.Create(text.Trim());
     }
 
     private TestFunctionReturnValues TrimStart(ActionCall i)
     {
-        string[] array = new string[1];
         string text = i[XorCipher.XorTransform("", 63562)];
-        array[0] = text.TrimStart(new char[0]);
-        return TestFunctionReturnValues.Create(array);
+        return TestFunctionReturnValues.Create(text.TrimStart());
     }
 
     private TestFunctionReturnValues TrimEnd(ActionCall i)
     {
-        string[] array = new string[1];
         string text = i[XorCipher.XorTransform("", 63562)];
-        array[0] = text.TrimEnd(new char[0]);
-        return TestFunctionReturnValues.Create(array);
+        return TestFunctionReturnValues.Create(text.TrimEnd());
     }
 
     private TestFunctionReturnValues CheckNoUpperCase(ActionCall i)
     {
         string fieldName = i[XorCipher.XorTransform("", 62776)];
         string text = i[XorCipher.XorTransform("", 63562)];
-        for (int i2 = 0; i2 < text.Length; i2++)
+        for (int index = 0; index < text.Length; index++)
         {
-            char c = text[i2];
+            char c = text[index];
             if (char.IsUpper(c))
             {
                 this.ThrowTestError(fieldName, XorCipher.XorTransform("", 60236));
@@ -194,21 +161,21 @@ class StringFunctionLibrary : KeywordLibraryBase
     {
         string fieldName = i[XorCipher.XorTransform("", 62776)];
         string text = i[XorCipher.XorTransform("", 63562)];
-        bool flag = true;
-        for (int i2 = 0; i2 < text.Length; i2++)
+        bool atWordStart = true;
+        for (int index = 0; index < text.Length; index++)
         {
-            char c = text[i2];
+            char c = text[index];
             if (char.IsWhiteSpace(c))
             {
-                flag = true;
+                atWordStart = true;
             }
-            else if (flag)
+            else if (atWordStart)
             {
                 if (char.IsLower(c))
                 {
                     this.ThrowTestError(fieldName, XorCipher.XorTransform("", 58932));
                 }
-                flag = false;
+                atWordStart = false;
             }
         }
         return null;
@@ -218,9 +185,9 @@ class StringFunctionLibrary : KeywordLibraryBase
     {
         string fieldName = i[XorCipher.XorTransform("", 62776)];
         string text = i[XorCipher.XorTransform("", 63562)];
-        for (int i2 = 0; i2 < text.Length; i2++)
+        for (int index = 0; index < text.Length; index++)
         {
-            char c = text[i2];
+            char c = text[index];
             if (char.IsLower(c))
             {
                 this.ThrowTestError(fieldName, XorCipher.XorTransform("", 58170));
