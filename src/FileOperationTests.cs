@@ -17,17 +17,17 @@ internal class FileOperationTests : KeywordLibraryBase
 	/// </summary>
 	internal override void InitializeKeywords()
 	{
-		this.AddKeyword("CopyFolder", "FileName, DestPath", new Func<ActionCall, TestFunctionReturnValues>(CopyFolder));
-		this.AddKeyword("CopyFile", "FileName, DestPath", new Func<ActionCall, TestFunctionReturnValues>(CopyFile));
-		this.AddKeyword("CheckIfFileDirExists", "FilePath, ErrorMessage", new Func<ActionCall, TestFunctionReturnValues>(CheckIfFileDirExists));
-		this.AddKeyword("CheckIfFileDirNotExists", "FilePath, ErrorMessage", new Func<ActionCall, TestFunctionReturnValues>(CheckIfFileDirNotExists));
-		this.AddKeyword("GetFilesList", "FileDir, *FilesListVariable", new Func<ActionCall, TestFunctionReturnValues>(GetFilesList));
-		this.AddKeyword(XorCipher.XorTransform("", 60920), "FileName, DestPath", new Func<ActionCall, TestFunctionReturnValues>(CopyFolder));
-		this.AddKeyword("MoveFile", "FileName, DestPath", new Func<ActionCall, TestFunctionReturnValues>(MoveFile));
-		this.AddKeyword("DeleteFile", "FilePath", new Func<ActionCall, TestFunctionReturnValues>(DeleteFile));
-		this.AddKeyword("DeleteFolder", "FilePath, " + XorCipher.XorTransform("", 58677) + "=false", new Func<ActionCall, TestFunctionReturnValues>(DeleteFolder));
-		this.AddKeyword(XorCipher.XorTransform("", 60102), "FilePath, ErrorMessage", new Func<ActionCall, TestFunctionReturnValues>(CheckIfPathExists));
-		this.AddKeyword(XorCipher.XorTransform("", 57634), "FilePath, ErrorMessage", new Func<ActionCall, TestFunctionReturnValues>(CheckIfPathExists));
+		this.AddKeyword("CopyFolder", "FileName, DestPath", CopyFolder);
+		this.AddKeyword("CopyFile", "FileName, DestPath", CopyFile);
+		this.AddKeyword("CheckIfFileDirExists", "FilePath, ErrorMessage", CheckIfFileDirExists);
+		this.AddKeyword("CheckIfFileDirNotExists", "FilePath, ErrorMessage", CheckIfFileDirNotExists);
+		this.AddKeyword("GetFilesList", "FileDir, *FilesListVariable", GetFilesList);
+		this.AddKeyword(XorCipher.XorTransform("", 60920), "FileName, DestPath", CopyFolder);
+		this.AddKeyword("MoveFile", "FileName, DestPath", MoveFile);
+		this.AddKeyword("DeleteFile", "FilePath", DeleteFile);
+		this.AddKeyword("DeleteFolder", "FilePath, " + XorCipher.XorTransform("", 58677) + "=false", DeleteFolder);
+		this.AddKeyword(XorCipher.XorTransform("", 60102), "FilePath, ErrorMessage", CheckIfPathExists);
+		this.AddKeyword(XorCipher.XorTransform("", 57634), "FilePath, ErrorMessage", CheckIfPathExists);
 	}
 
 
@@ -69,10 +69,10 @@ internal class FileOperationTests : KeywordLibraryBase
 
 	TestFunctionReturnValues CopyFile(ActionCall i)
 	{
-		string sourceDir = i["FileName"];
-		string destDir = i["DestPath"];
+		string sourceFile = i["FileName"];
+		string destPath = i["DestPath"];
 
-		CopyIndividualFile(sourceDir, destDir);
+		CopyIndividualFile(sourceFile, destPath);
 		return null;
 	}
 
@@ -176,9 +176,9 @@ internal class FileOperationTests : KeywordLibraryBase
 	private TestFunctionReturnValues MoveFile(ActionCall i)
 	{
 		string sourceFile = i["FileName"];
-		string destDir = i["DestPath"];
+		string destPath = i["DestPath"];
 
-		MoveIndividualFile(sourceFile, destDir);
+		MoveIndividualFile(sourceFile, destPath);
 		return null;
 	}
 
@@ -214,13 +214,9 @@ internal class FileOperationTests : KeywordLibraryBase
 
 		for (int j = 0; j < i.VariableArgs.Count; j++)
 		{
-			string fileName = System.IO.Path.Combine(fileDir, i.VariableArgs[j]);
-			fileDir = fileName;
+			fileDir = System.IO.Path.Combine(fileDir, i.VariableArgs[j]);
 		}
 
-		string[] fileList = new string[1];
-		fileList[0] = fileDir;
-
-		return TestFunctionReturnValues.Create(fileList);
+		return TestFunctionReturnValues.Create(fileDir);
 	}
 }
