@@ -9,7 +9,7 @@ class TestActionHandlers : KeywordLibraryBase {
     public override String Name => "Standard";
 
     internal override void InitializeKeywords() {
-        AddKeyword(XorCipher.XorTransform("", 61782), XorCipher.XorTransform("", 60419), __concatToList);
+        AddKeyword(XorCipher.XorTransform("", 61782), XorCipher.XorTransform("", 60419), __concatenate);
         AddKeyword(XorCipher.XorTransform("", 60943), XorCipher.XorTransform("", 57734), __noOpFirst);
         AddKeyword(XorCipher.XorTransform("", 57620), XorCipher.XorTransform("", 58171), __throw);
         AddKeyword(XorCipher.XorTransform("", 59411), XorCipher.XorTransform("", 59182), __noOpSecond);
@@ -34,7 +34,7 @@ class TestActionHandlers : KeywordLibraryBase {
         AddKeyword(XorCipher.XorTransform("", 59263), XorCipher.XorTransform("", 63090), __notEqualAlias);
         AddKeyword(XorCipher.XorTransform("", 60761), XorCipher.XorTransform("", 57386), __noOpThirteenth);
         AddKeyword(XorCipher.XorTransform("", 62430), XorCipher.XorTransform("", 60240), __noOpFourteenth);
-        AddKeyword(XorCipher.XorTransform("", 63655), XorCipher.XorTransform("", 63090), __not_Equal);
+        AddKeyword(XorCipher.XorTransform("", 63655), XorCipher.XorTransform("", 63090), __notEqual);
         AddKeyword(XorCipher.XorTransform("", 57478), XorCipher.XorTransform("", 63589), __noOpFifteenth);
         AddKeyword(XorCipher.XorTransform("", 63584), XorCipher.XorTransform("", 62412), __noOpSixteenth);
         AddKeyword(XorCipher.XorTransform("", 58894), XorCipher.XorTransform("", 62412), __assertNotMatch);
@@ -46,14 +46,12 @@ class TestActionHandlers : KeywordLibraryBase {
         AddKeyword(XorCipher.XorTransform("", 58542), XorCipher.XorTransform("", 61953), __readArguments);
     }
 
-    private TestFunctionReturnValues __concatToList(ActionCall i)
+    private TestFunctionReturnValues __concatenate(ActionCall i)
     {
         string first = i[XorCipher.XorTransform("", 61392)];
         string second = i[XorCipher.XorTransform("", 60142)];
         string third = i[XorCipher.XorTransform("", 59708)];
-        string[] result = new string[1];
-        result[0] = first + second + third;
-        return TestFunctionReturnValues.Create(result);
+        return TestFunctionReturnValues.Create(first + second + third);
     }
 
     private TestFunctionReturnValues __noOpFirst(ActionCall i)
@@ -102,9 +100,7 @@ class TestActionHandlers : KeywordLibraryBase {
     }
 
     private TestFunctionReturnValues __repositoryFiles(ActionCall i) {
-        string[] repoString = new string[1];
-        repoString[0] = i["PathToBePrepended"];
-        return TestFunctionReturnValues.Create(repoString);
+        return TestFunctionReturnValues.Create(i["PathToBePrepended"]);
     }
 
     private TestFunctionReturnValues __noOpNinth(ActionCall i)
@@ -214,9 +210,7 @@ class TestActionHandlers : KeywordLibraryBase {
         Match result = Regex.Match(matchedString, matchValue, RegexOptions.CultureInvariant);
         if (result.Success)
         {
-            string[] matched = new string[1];
-            matched[0] = result.Value;
-            return TestFunctionReturnValues.Create(matched);
+            return TestFunctionReturnValues.Create(result.Value);
         }
         if (String.IsNullOrEmpty(message))
         {
@@ -242,7 +236,7 @@ class TestActionHandlers : KeywordLibraryBase {
 
     private TestFunctionReturnValues __notEqualAlias(ActionCall i)
     {
-        return __not_Equal(i);
+        return __notEqual(i);
     }
 
     private TestFunctionReturnValues __noOpThirteenth(ActionCall i)
@@ -255,7 +249,7 @@ class TestActionHandlers : KeywordLibraryBase {
         return null;
     }
 
-    private TestFunctionReturnValues __not_Equal(ActionCall i)
+    private TestFunctionReturnValues __notEqual(ActionCall i)
     {
         string value1 = i["Value1"];
         string value2 = i["Value2"];
@@ -330,23 +324,23 @@ class TestActionHandlers : KeywordLibraryBase {
 
     private TestFunctionReturnValues __timedRepeat(ActionCall i)
     {
-        TimeSpan firstTime = TestHelpers.TimeSpanFromString(i[XorCipher.XorTransform("", 62773)]);
-        TimeSpan secondTime = TestHelpers.TimeSpanFromString(i[XorCipher.XorTransform("", 61167)]);
+        TimeSpan duration = TestHelpers.TimeSpanFromString(i[XorCipher.XorTransform("", 62773)]);
+        TimeSpan pause = TestHelpers.TimeSpanFromString(i[XorCipher.XorTransform("", 61167)]);
         string actionName = i[XorCipher.XorTransform("", 57370)];
         List<string> varArgs = i.VariableArgs;
 
-        if (firstTime <= TimeSpan.Zero)
+        if (duration <= TimeSpan.Zero)
         {
             return null;
         }
-        TimeSpan timeLeft = firstTime - secondTime;
+        TimeSpan timeLeft = duration - pause;
 
         TestAction repeatAction = TestAction.Create(XorCipher.XorTransform("", 58240), TestAction.ActionTypes.Keyword);
-        repeatAction.Arguments = TestActionArgs.Create(new string[] { timeLeft.TotalSeconds.ToString(), secondTime.TotalSeconds.ToString(), actionName }.Concat(varArgs).ToArray());
+        repeatAction.Arguments = TestActionArgs.Create(new string[] { timeLeft.TotalSeconds.ToString(), pause.TotalSeconds.ToString(), actionName }.Concat(varArgs).ToArray());
         i.TestCaseProcessor.ExecuteActionNext(repeatAction);
 
         TestAction pauseAction = TestAction.Create(XorCipher.XorTransform("", 58756), TestAction.ActionTypes.Keyword);
-        pauseAction.Arguments = TestActionArgs.Create(new string[] { secondTime.TotalSeconds.ToString() });
+        pauseAction.Arguments = TestActionArgs.Create(new string[] { pause.TotalSeconds.ToString() });
         i.TestCaseProcessor.ExecuteActionNext(pauseAction);
 
         TestAction action = TestAction.Create(actionName, TestAction.ActionTypes.Keyword);
