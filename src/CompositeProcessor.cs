@@ -62,12 +62,12 @@ internal abstract class CompositeProcessor<TChild> : BaseProcessor where TChild 
         }
 
         if (_nextActions.Count > 0) {
-            TestActionProcessor pop = _nextActions.Pop();
-            status = pop.Process();
+            TestActionProcessor nextAction = _nextActions.Pop();
+            status = nextAction.Process();
             switch (status) {
                 case ExecutionStatus.InProcess:
                 case ExecutionStatus.NeedMessagePump:
-                    _nextActions.Push(pop);
+                    _nextActions.Push(nextAction);
                     return status;
             }
         } else {

@@ -11,14 +11,14 @@ internal class TestActionProcessor : BaseProcessor
     ProcessedArgs m_ProcessedArgs;
     object m_ActionReturnValue;
 
-    int m_KeywordWaitCountdown;
+    int m_KeywordWaitStart;
 
     public TestActionProcessor(BaseProcessor parent, TestAction action)
         : base(parent)
     {
         m_KeywordAction = action;
-        m_CurrentWaitDialog = null;
-        m_KeywordWaitCountdown = Environment.TickCount;
+        m_WatchedAction = null;
+        m_KeywordWaitStart = Environment.TickCount;
     }
 
     protected override void OnTestingStarted()
@@ -38,7 +38,7 @@ internal class TestActionProcessor : BaseProcessor
 
         if (m_Keyword is CodeKeyword)
         {
-            m_KeywordPackage = new SuiteActionLoader(this, (CodeKeyword)m_Keyword, m_KeywordAction.ActionType == TestAction.ActionTypes.Teardown);
+            m_SuiteKeywordProcessor = new SuiteActionLoader(this, (CodeKeyword)m_Keyword, m_KeywordAction.ActionType == TestAction.ActionTypes.Teardown);
         }
     }
 
@@ -48,7 +48,7 @@ internal class TestActionProcessor : BaseProcessor
         Context.EndAction(m_KeywordAction, TestRunResult.Create(status, StartTime, EndTime));
     }
 
-    SuiteActionLoader m_KeywordPackage;
+    SuiteActionLoader m_SuiteKeywordProcessor;
 
     protected override bool TryGetVariable(string name, out string value)
     {
@@ -66,7 +66,7 @@ internal class TestActionProcessor : BaseProcessor
     internal ProcessedArgs BindArguments(TestActionArgs argsToProcess, KeywordDefinition scriptKeywordDef)
     {
         ProcessedArgs processedArgs = new ProcessedArgs();
-        bool hasError = false;
+        bool namedArgumentSeen = false;
 
         int varArgStartIndex = Math.Min(argsToProcess.Count, scriptKeywordDef.NamedArguments.Count);
 
@@ -75,12 +75,12 @@ internal class TestActionProcessor : BaseProcessor
             Match m = Regex.Match(argsToProcess[i], @"^(?<varName>[A-Za-z]+[A-Za-z_0-9]*)\s*=(?<argValue>.*)");
             if (m != null && m.Success == true)
             {
-                hasError = true;
+                namedArgumentSeen = true;
                 processedArgs[m.Groups["varName"].Value] = ResolveVariables(m.Groups["argValue"].Value);
             }
             else
             {
-                if (hasError == true)
+                if (namedArgumentSeen == true)
                 {
                     ThrowError("Specified argument is not an Argument Assignment");
                 }
@@ -112,9 +112,9 @@ internal class TestActionProcessor : BaseProcessor
 
     public override void ExecuteActionNext(TestAction nextAction)
     {
-        if (m_KeywordPackage != null)
+        if (m_SuiteKeywordProcessor != null)
         {
-            m_KeywordPackage.ExecuteActionNext(nextAction);
+            m_SuiteKeywordProcessor.ExecuteActionNext(nextAction);
         }
         else
         {
@@ -122,27 +122,27 @@ internal class TestActionProcessor : BaseProcessor
         }
     }
 
-    ActionIdentity m_CurrentWaitDialog;
+    ActionIdentity m_WatchedAction;
 
     protected override ExecutionStatus ProcessNextAction()
     {
-        if (m_CurrentWaitDialog == null || m_CurrentWaitDialog.Matches(m_KeywordAction) == false)
+        if (m_WatchedAction == null || m_WatchedAction.Matches(m_KeywordAction) == false)
         {
-            m_CurrentWaitDialog = new ActionIdentity(m_KeywordAction);
-            m_KeywordWaitCountdown = Environment.TickCount;
+            m_WatchedAction = new ActionIdentity(m_KeywordAction);
+            m_KeywordWaitStart = Environment.TickCount;
         }
         else
         {
-            int countdown = Environment.TickCount - m_KeywordWaitCountdown;
-            if (countdown > (1 * 60 * 1000))
+            int elapsed = Environment.TickCount - m_KeywordWaitStart;
+            if (elapsed > (1 * 60 * 1000))
             {
                 return ExecutionStatus.Failed;
             }
         }
 
-        if (m_KeywordPackage != null)
+        if (m_SuiteKeywordProcessor != null)
         {
-            return m_KeywordPackage.Process();
+            return m_SuiteKeywordProcessor.Process();
         }
 
         if (String.IsNullOrEmpty(m_KeywordAction.SourceInfo) == false)

@@ -180,10 +180,10 @@ namespace NorbeRio.SyraDex
 
         internal override KeywordDefinition FindKeyword(string name)
         {
-            KeywordDefinition page = LookupKeyword(name);
-            if (page != null)
+            KeywordDefinition keyword = LookupKeyword(name);
+            if (keyword != null)
             {
-                return page;
+                return keyword;
             }
             return base.FindKeyword(name);
         }
