@@ -22,7 +22,6 @@ class DirectoryTestSource : TestSuiteBase
 
     public static DirectoryTestSource FromDirectory(string directory)
     {
-        string suiteName = default;
         var entries = new List<string>();
 
         entries.AddRange(Directory.GetDirectories(directory));
@@ -31,25 +30,18 @@ class DirectoryTestSource : TestSuiteBase
 
         entries.Sort();
 
-        suiteName = Path.GetFileName(directory);
+        string suiteName = Path.GetFileName(directory);
 
         return Build(suiteName, entries.ToArray());
     }
 
     public static DirectoryTestSource Build(string name, string[] paths)
     {
-        string path = default;
         var children = new List<TestSuiteBase>();
 
-        TestSuiteBase child = default;
-        string[] items = default;
-        int index = default;
-        items = paths;
-
-        for (index = 0; index < items.Length; index++)
+        for (int index = 0; index < paths.Length; index++)
         {
-            path = items[index];
-            child = TestSuiteBase.FromPath(path);
+            TestSuiteBase child = TestSuiteBase.FromPath(paths[index]);
 
             if (child != null)
             {

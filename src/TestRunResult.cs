@@ -14,7 +14,7 @@ internal class TestRunResult
         EndTime = endTime;
     }
 
-    public static TestRunResult Create(ExecutionStatus status, System.DateTime startTime, DateTime endTime)
+    public static TestRunResult Create(ExecutionStatus status, DateTime startTime, DateTime endTime)
     {
         return new TestRunResult(status == ExecutionStatus.Passed, startTime, endTime);
     }

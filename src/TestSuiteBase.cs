@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using System.IO;
-using System.Linq;
 using NorbeRio.SyraDex;
 
 abstract class TestSuiteBase : IInputTestSuite
@@ -20,7 +19,7 @@ abstract class TestSuiteBase : IInputTestSuite
     {
         get
         {
-            return this.children.Cast<IInputTestSuite>().AsEnumerable();
+            return this.children;
         }
     }
     public bool HasChildren { get { return this.children.Count > 0; } }

@@ -39,11 +39,11 @@ class TestSuiteProcessor : BaseProcessor {
         }
         // Each enumerator is advanced once here so Current is valid; a null enumerator means
         // nothing is left to run.
-        if (testCases == null == false && testCases.Count > 0) {
+        if (testCases != null && testCases.Count > 0) {
             testCaseEnumerator = testCases.GetEnumerator();
             testCaseEnumerator.MoveNext();
         }
-        if (children == null == false && children.Count > 0) {
+        if (children != null && children.Count > 0) {
             childEnumerator = children.GetEnumerator();
             childEnumerator.MoveNext();
         }
@@ -118,11 +118,10 @@ class TestSuiteProcessor : BaseProcessor {
         }
     }
     protected override ExecutionStatus ProcessNextAction() {
-        ExecutionStatus childStatus = default, caseStatus = default;
         if (setupGroup != null) return ProcessMain();
         if (childEnumerator != null) {
             while (true) {
-                childStatus = childEnumerator.Current.Process();
+                ExecutionStatus childStatus = childEnumerator.Current.Process();
                 if (childStatus == ExecutionStatus.NeedMessagePump || childStatus == ExecutionStatus.InProcess) {
                     return childStatus;
                 } else if (childStatus == ExecutionStatus.Failed) {
@@ -140,7 +139,7 @@ class TestSuiteProcessor : BaseProcessor {
         // Case failures set HasFailed but do not stop the run; the remaining cases still run.
         if (testCaseEnumerator != null)
             while (true) {
-                caseStatus = testCaseEnumerator.Current.Process();
+                ExecutionStatus caseStatus = testCaseEnumerator.Current.Process();
                 if (caseStatus == ExecutionStatus.NeedMessagePump || caseStatus == ExecutionStatus.InProcess) {
                     return caseStatus;
                 } else if (caseStatus == ExecutionStatus.Failed) {

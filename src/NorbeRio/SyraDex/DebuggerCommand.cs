@@ -66,14 +66,15 @@ namespace NorbeRio.SyraDex
         public static DebuggerCommand CreateFromEscapedData(string input)
         {
             String[] words = input?.Split(' ');
-            string[ ] parts;
-            parts = words;
-            if ( parts == null ) return null ;  if ( parts.Length == 0 ) return null ;  if ( parts[0].Trim().Length == 0 ) return null ;  string[ ] argvals = TestHelpers.RangeSubset(parts, 1);
+            if (words == null) return null;
+            if (words.Length == 0) return null;
+            if (words[0].Trim().Length == 0) return null;
+            string[] argvals = TestHelpers.RangeSubset(words, 1);
 
             List<string> args = new List<string>(from i in argvals
                                                  select Uri.UnescapeDataString(i));
 
-            return new DebuggerCommand(parts[0], args);
+            return new DebuggerCommand(words[0], args);
         }
 
         public static DebuggerCommand CreateFromLine(string input)
@@ -97,7 +98,7 @@ namespace NorbeRio.SyraDex
             }
 
             if (command == null)
-                return null   ;
+                return null;
 
             return new DebuggerCommand(command, args);
         }
