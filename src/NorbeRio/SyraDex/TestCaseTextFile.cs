@@ -199,8 +199,8 @@ namespace NorbeRio.SyraDex
                 }
                 if (c == '\\')
                 {
-                    int number = data.Length - 1 - i;
-                    if (number == 0)
+                    int charsLeft = data.Length - 1 - i;
+                    if (charsLeft == 0)
                         continue;
                     c = data[++i];
                     switch (c)
@@ -392,7 +392,7 @@ namespace NorbeRio.SyraDex
                 action = row[2];
                 startingFunctionParametersOffset++;
             }
-            TestAction testAction = AppendTestActionToTestCase(TestAction.ActionTypes.Keyword, action, returnVariableName, TestHelpers.RangeSubset(row, startingFunctionParametersOffset));
+            TestAction testAction = BuildTestAction(TestAction.ActionTypes.Keyword, action, returnVariableName, TestHelpers.RangeSubset(row, startingFunctionParametersOffset));
             currentCommandList.Add(testAction);
         }
 
@@ -426,20 +426,19 @@ namespace NorbeRio.SyraDex
         TestAction CreateTestAction(
             TestAction.ActionTypes type,
             string name,
-            string value,
+            string returnVariableName,
             params string[] args)
         {
             if (string.Compare(name, "na", true) == 0)
             {
                 return null;
             }
-            return AppendTestActionToTestCase(type, name, value, args);
+            return BuildTestAction(type, name, returnVariableName, args);
         }
-        // value is used to assign the function return value to a Variable
-        TestAction AppendTestActionToTestCase(
+        TestAction BuildTestAction(
             TestAction.ActionTypes type,
             string name,
-            string value,
+            string returnVariableName,
             params string[] args)
         {
             TestAction testAction = TestAction.Create(name, type);
@@ -447,7 +446,7 @@ namespace NorbeRio.SyraDex
             {
                 testAction.Arguments.Add(a);
             }
-            testAction.ReturnVariableName = value;
+            testAction.ReturnVariableName = returnVariableName;
             return testAction;
         }
     }
