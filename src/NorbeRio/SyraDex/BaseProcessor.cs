@@ -93,13 +93,11 @@ namespace NorbeRio.SyraDex
                 return Parent.TryGetVariable(name, out value);
             }
             if (string.Compare(name, "TestCaseFolder", true) == 0) {
-                string path = Path.GetDirectoryName(Context.filePath) + Path.DirectorySeparatorChar;
-                value = path;
+                value = Path.GetDirectoryName(Context.filePath) + Path.DirectorySeparatorChar;
                 return true;
             }
             if (string.Compare(name, "ITESTName", true) == 0) {
-                string itestName = "Coin";
-                value = itestName;
+                value = "Coin";
                 return true;
             }
             if (string.Compare(name, "ProjectName", true) == 0) {

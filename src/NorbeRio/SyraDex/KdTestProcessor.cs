@@ -35,7 +35,7 @@ namespace NorbeRio.SyraDex
             if (enableDebugging)
             {
                 _debuggingSupport = new DebuggerServer();
-                _debuggingSupport.Communicator.ReceivedCommand += new Action<DebuggerCommand>(ReceivedCommand);
+                _debuggingSupport.Communicator.ReceivedCommand += ReceivedCommand;
             }
             _messages = new XmlResultWriter(outputFileName, diagnosticFolder, _debuggingSupport);
             PauseProcessing = enableDebugging;
